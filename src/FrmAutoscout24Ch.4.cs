@@ -1,0 +1,63 @@
+using Newtonsoft.Json;
+using Obsalin.Contente;
+using Obsalin.Crawler;
+using Obsalin.Row.Components.Dialogs;
+using Obsalin.Ui.Serenity;
+using Serenity;
+using Serenity.ComponentModel;
+using Serenity.Data;
+using Serenity.Services;
+using Serenity.Web;
+using System;
+using System.Windows.Forms;
+using SunnyUI;
+using Z.ExtensionMethods;
+
+namespace Obsalin
+{
+    public partial class FrmAutoscout24Ch : FrmWithCallBack
+    {
+        private async void h_JSCallback(object arg)
+        {
+            try
+            {
+                Invoke(new Action(async () =>
+                {
+                    try
+                    {
+                        var src = await GetHtml();
+                        Config.Debug(src, 0, 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        AddLog(ex.Message, AppLogLevel.Error.ToString(), true);
+                    }
+
+                    try
+                    {
+                        if (Step == Step1_Navigation)
+                        {
+                            await Step1();
+                        }
+                        else if (Step == Step2_Contente)
+                        {
+                            await Step2();
+                        }
+                        else if (Step == Steep3_Save)
+                        {
+                            await Step3();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        AddLog(ex.Message, AppLogLevel.Error.ToString(), true);
+                    }
+                }));
+            }
+            catch (Exception ex)
+            {
+                AddLog(ex.Message, AppLogLevel.Error.ToString(), true);
+            }
+        }
+    }
+}
