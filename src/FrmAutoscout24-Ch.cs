@@ -334,6 +334,20 @@ namespace Obsalin
 			} 
 		}
 
+		public string State { get; set; }
+
+		public string Id { get; set; }
+
+		public string Url { get; set; }
+
+		public DateTime StartTime { get; set; }
+
+		public bool IsChanged { get; set; }
+
+		public int ResultCount { get; set; }
+
+		public int ResultSent { get; set; }
+
         /// <summary>
         /// Every list starts empty and non-null, so callers can add to them without a null check.
         /// </summary>
@@ -364,6 +378,13 @@ namespace Obsalin
 			this.JmlIgnored = 0;
 			// Times are kept in UTC; convert before showing them as local time.
 			this.LastUpdate = DateTime.UtcNow;
+			this.State = "NewSession";
+		}
+
+		public void AddLog(string type, string message, bool isShow)
+		{
+			this.Logs.Add(new Log { Time = DateTime.Now, Type = type, Message = message });
+			this.IsChanged = true;
 		}
 
 		/// <summary>

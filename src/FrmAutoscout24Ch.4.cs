@@ -1,17 +1,6 @@
 using Newtonsoft.Json;
-using Obsalin.Contente;
-using Obsalin.Crawler;
-using Obsalin.Row.Components.Dialogs;
-using Obsalin.Ui.Serenity;
-using Serenity;
-using Serenity.ComponentModel;
-using Serenity.Data;
-using Serenity.Services;
-using Serenity.Web;
 using System;
 using System.Windows.Forms;
-using SunnyUI;
-using Z.ExtensionMethods;
 
 namespace Obsalin
 {

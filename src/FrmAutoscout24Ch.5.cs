@@ -1,5 +1,4 @@
 using Microsoft.CSharp.RuntimeBinder;
-using Mapster;
 using Newtonsoft.Json;
 using Sunny.UI;
 
@@ -49,7 +48,7 @@ namespace Obsalin
                 this.AddLog(s1, s4, true);
             }
         }
-        private async void BtnProses_Click(object sender, EventArgs e)
+        private async void BtnStart_Click(object sender, EventArgs e)
         {
             int RunCount = 0;
             try
@@ -132,6 +131,8 @@ namespace Obsalin
                     RunCount = 6;
                     if (!await this.Browser.InitDriver(""))
                         return;
+                    this.BtnProses.Enabled = true;
+                    this.StartScrape();
                 }
             }
             catch (Exception LastError)

@@ -93,7 +93,7 @@ namespace Obsalin
         private void BtnProses_Click(object sender, EventArgs e)
         {
             if (!Session.IsProcessing)
-                StartScrape();
+                BtnStart_Click(sender, e);
             else
             {
                 StopScrape();
@@ -224,7 +224,7 @@ namespace Obsalin
             int id = 0;
             try
             {
-                var driver = Driver;
+                var driver = Driver = Browser.Driver;
                 if (driver == null)
                     return;
                 await Task.Delay(0);
@@ -357,7 +357,20 @@ namespace Obsalin
 
         public async Task SetDataList(bool CallFromRefresh = false)
         {
-            await Task.Delay(0);
+            try
+            {
+                using var http = new System.Net.Http.HttpClient();
+                var lists = JArray.Parse(await http.GetStringAsync($"{App.UrlApi}lists?account={Account.Id}"));
+                SaveToList.Nodes.Clear();
+                foreach (var list in lists)
+                    SaveToList.Nodes.Add(new TreeNode((string)list["name"]) { Name = (string)list["id"], Checked = Session.ListIds.Contains((string)list["id"]) });
+                if (CallFromRefresh)
+                    AddLog($"{lists.Count} lists loaded.", AppLogLevel.Info.ToString(), true);
+            }
+            catch (Exception ex)
+            {
+                AddLog($"Lists not loaded: {ex.Message}", AppLogLevel.Error.ToString(), true);
+            }
         }
 
         public async void Start()
