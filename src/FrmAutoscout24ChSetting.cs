@@ -18,6 +18,7 @@ namespace Obsalin
         {
             Session = session;
             Text = "Settings";
+            ClientSize = new System.Drawing.Size(420, 400);
             Controls.AddRange(new Control[] { Grid, BtnOK, BtnCancel });
             BtnOK.Click += BtnOK_Click;
             BtnCancel.Click += (s, e) => Close();

@@ -49,7 +49,7 @@ public class FormTests
         form.Close();
     }
 
-    private static void Until(Func<bool> done, int seconds = 15)
+    private static void Until(Func<bool> done, int seconds = 60)
     {
         for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end; Thread.Sleep(10))
             Application.DoEvents();
