@@ -36,7 +36,8 @@ namespace Obsalin
                     {
                         // The old driver and browser are released before SetupBrowser replaces
                         // them, and the null checks cover a browser that was never created.
-                        Driver?.DisposeAsync();
+                        if (Driver != null)
+                            await Driver.DisposeAsync();
                         Browser?.DisposeBrowser();
                         SetupBrowser();
                         await Browser.InitBrowser();

@@ -137,6 +137,7 @@ namespace Obsalin
             }
             catch (Exception LastError)
             {
+                this.BtnProses.Enabled = true;
                 var s1 = string.Format("", RunCount, LastError.Message);
                 var s4 = Module1.SERT("꾝꾪꾪꾷꾪", 1275310040);
                 this.AddLog(s1, s4, true);

@@ -109,6 +109,10 @@ public class FormTests
         Run(form, "2", 7);
         Assert.Equal(7, Session(form).JmlIgnored);
         Assert.Equal(7, Leads("2").Count);
+
+        Get<UITextBox>(form, "LimitResults").Text = "";
+        Get<UIButton>(form, "BtnProses").PerformClick();
+        Assert.True(Get<UIButton>(form, "BtnProses").Enabled);
         Close(form);
     }
 
