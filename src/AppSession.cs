@@ -15,80 +15,80 @@ namespace Obsalin
 		/// properties.
 		/// </summary>
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string oi;
+		private string code;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string oj;
+		private string name;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string ok;
+		private string lastProcess;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string ol;
+		private string searchKeyword;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string om;
+		private string category;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private int oo;
+		private int targetLimit;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private bool op;
+		private bool isDebug;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private bool oq;
+		private bool isLoadImage;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private int os;
+		private int page;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private int ot;
+		private int scrollKe;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private bool ou;
+		private bool isProcessing;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private bool ov;
+		private bool isStopScroll;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private AppSettings ow;
+		private AppSettings cfg;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private List<LeadTarget> ox;
+		private List<LeadTarget> targets;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private List<Lead> oy;
+		private List<Lead> results;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private List<Log> oz;
+		private List<Log> logs;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private List<string> pa;
+		private List<string> listIds;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private List<string> pb;
+		private List<string> listIdsStr;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private int pc;
+		private int jmlInsert;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private int pd;
+		private int jmlUpdate;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private int pe;
+		private int jmlIgnored;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private DateTime pf;
+		private DateTime lastUpdate;
 
 		public string Code
 		{
 			get
 			{
-				return this.oi;
+				return this.code;
 			}
 			set
 			{
-				this.oi = value;
+				this.code = value;
 			}
 		}
 
@@ -96,11 +96,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.oj;
+				return this.name;
 			}
 			set
 			{
-				this.oj = value;
+				this.name = value;
 			}
 		}
 
@@ -108,11 +108,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.ok;
+				return this.lastProcess;
 			}
 			set
 			{
-				this.ok = value;
+				this.lastProcess = value;
 			}
 		}
 
@@ -120,11 +120,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.ol;
+				return this.searchKeyword;
 			}
 			set
 			{
-				this.ol = value;
+				this.searchKeyword = value;
 			}
 		}
 
@@ -132,11 +132,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.om;
+				return this.category;
 			}
 			set
 			{
-				this.om = value;
+				this.category = value;
 			}
 		}
 
@@ -144,11 +144,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.oo;
+				return this.targetLimit;
 			}
 			set
 			{
-				this.oo = value;
+				this.targetLimit = value;
 			}
 		}
 
@@ -156,11 +156,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.op;
+				return this.isDebug;
 			}
 			set
 			{
-				this.op = value;
+				this.isDebug = value;
 			}
 		}
 
@@ -168,11 +168,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.oq;
+				return this.isLoadImage;
 			}
 			set
 			{
-				this.oq = value;
+				this.isLoadImage = value;
 			}
 		}
 
@@ -180,11 +180,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.os;
+				return this.page;
 			}
 			set
 			{
-				this.os = value;
+				this.page = value;
 			}
 		}
 
@@ -192,11 +192,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.ot;
+				return this.scrollKe;
 			}
 			set
 			{
-				this.ot = value;
+				this.scrollKe = value;
 			}
 		}
 
@@ -204,11 +204,11 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.ou;
+				return this.isProcessing;
 			}
 			set
 			{
-				this.ou = value;
+				this.isProcessing = value;
 			}
 		}
 
@@ -216,121 +216,121 @@ namespace Obsalin
 		{
 			get
 			{
-				return this.ov;
+				return this.isStopScroll;
 			}
 			set
 			{
-				this.ov = value;
+				this.isStopScroll = value;
 			}
 		}
 
 		public AppSettings Cfg { 
 			get 
 			{ 
-				return this.ow; 
+				return this.cfg; 
 			} 
 			set 
 			{ 
-				this.ow = value; 
+				this.cfg = value; 
 			} 
 		}
 
 		public List<LeadTarget> Targets { 
 			get 
 			{ 
-				return this.ox; 
+				return this.targets; 
 			} 
 			set 
 			{ 
-				this.ox = value; 
+				this.targets = value; 
 			} 
 		}
 
 		public List<Lead> Results { 
 			get 
 			{ 
-				return this.oy; 
+				return this.results; 
 			} 
 			set 
 			{ 
-				this.oy = value; 
+				this.results = value; 
 			} 
 		}
 
 		public List<Log> Logs { 
 			get 
 			{ 
-				return this.oz; 
+				return this.logs; 
 			} 
 			set 
 			{ 
-				this.oz = value; 
+				this.logs = value; 
 			} 
 		}
 
 		public List<string> ListIds { 
 			get 
 			{ 
-				return this.pa; 
+				return this.listIds; 
 			} 
 			set 
 			{ 
-				this.pa = value; 
+				this.listIds = value; 
 			} 
 		}
 
 		public List<string> ListIdsStr { 
 			get 
 			{ 
-				return this.pb; 
+				return this.listIdsStr; 
 			} 
 			set 
 			{ 
-				this.pb = value; 
+				this.listIdsStr = value; 
 			} 
 		}
 
 		public int JmlInsert { 
 			get 
 			{ 
-				return this.pc; 
+				return this.jmlInsert; 
 			} 
 			set 
 			{ 
-				this.pc = value; 
+				this.jmlInsert = value; 
 			} 
 		}
 
 		public int JmlUpdate { 
 			get 
 			{ 
-				return this.pd; 
+				return this.jmlUpdate; 
 			} 
 			set 
 			{ 
-				this.pd = value; 
+				this.jmlUpdate = value; 
 			} 
 		}
 
 		public int JmlIgnored { 
 			get 
 			{ 
-				return this.pe; 
+				return this.jmlIgnored; 
 			} 
 			set 
 			{ 
-				this.pe = value; 
+				this.jmlIgnored = value; 
 			} 
 		}
 
 		public DateTime LastUpdate { 
 			get 
 			{ 
-				return this.pf; 
+				return this.lastUpdate; 
 			} 
 			set 
 			{ 
-				this.pf = value; 
+				this.lastUpdate = value; 
 			} 
 		}
 
@@ -407,17 +407,17 @@ namespace Obsalin
 	public class OlxUser
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private OlxUserData pg;
+		private OlxUserData data;
 
 		public OlxUserData Data
 		{
 			get
 			{
-				return this.pg;
+				return this.data;
 			}
 			set
 			{
-				this.pg = value;
+				this.data = value;
 			}
 		}
 
