@@ -12,8 +12,8 @@ namespace Obsalin
     public partial class FrmAutoscout24Ch : FrmWithCallBack
     {
         private const int Step1_Navigation = 1;
-        private const int Step2_Contente = 2;
-        private const int Steep3_Save = 3;
+        private const int Step2_Content = 2;
+        private const int Step3_Save = 3;
         private int Step = Step1_Navigation;
         private static readonly Random Random = new();
         private readonly Dictionary<string, string> Categories = new() { ["Cars"] = "1", ["Motorbikes"] = "2", ["Utility vehicles"] = "3" };
@@ -132,7 +132,7 @@ namespace Obsalin
                 await OpenAfterWait(target.Url, min, max);
             else
             {
-                Step = Steep3_Save;
+                Step = Step3_Save;
                 await Step3();
             }
         }
@@ -158,7 +158,7 @@ namespace Obsalin
             }
             if (Session.Targets.Count == 0)
                 AddLog("No listing found.", AppLogLevel.Info.ToString(), true);
-            Step = Step2_Contente;
+            Step = Step2_Content;
             StartProgress(Session.Targets.Count);
             await OpenNextTarget(-1, Session.Cfg.IntervalListMin, Session.Cfg.IntervalListMax);
         }

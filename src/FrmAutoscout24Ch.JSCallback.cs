@@ -28,11 +28,11 @@ namespace Obsalin
                         {
                             await Step1();
                         }
-                        else if (Step == Step2_Contente)
+                        else if (Step == Step2_Content)
                         {
                             await Step2();
                         }
-                        else if (Step == Steep3_Save)
+                        else if (Step == Step3_Save)
                         {
                             await Step3();
                         }
