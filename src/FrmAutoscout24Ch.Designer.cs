@@ -69,7 +69,7 @@ namespace Obsalin
             MnClearCache.Click += MnClearCache_Click;
             MnTest.Click += MnTest_Click;
             Category.SelectedIndexChanged += Category_SelectedIndexChanged;
-            Category.SelectedIndexChanged += UiSymbolButton3_Click;
+            Category.SelectedIndexChanged += OpenCategoryPage;
             LimitResults.KeyDown += LimitResults_KeyDown;
             LimitResults.TextChanged += LimitResults_TextChanged;
             IsDebug.CheckedChanged += IsDebug_CheckedChanged;

@@ -19,7 +19,7 @@ namespace Obsalin
         {
             // Snapshot taken before the dialog, so a changed filter can be detected once it
             // closes.
-            var last_url = Session.Cfg.FilterUrls;
+            var lastFilterUrls = Session.Cfg.FilterUrls;
             using (var frm = new FrmAutoscout24ChSetting(Session))
             {
                 frm.Render();
@@ -29,10 +29,10 @@ namespace Obsalin
                 {
                     SaveSession(true);
 
-                    var new_url = Session.Cfg.FilterUrls;
+                    var newFilterUrls = Session.Cfg.FilterUrls;
                     // Only a changed filter rebuilds the browser; other saved settings keep the
                     // current session.
-                    if (last_url != new_url)
+                    if (lastFilterUrls != newFilterUrls)
                     {
                         // The old driver and browser are released before SetupBrowser replaces
                         // them, and the null checks cover a browser that was never created.
@@ -42,7 +42,6 @@ namespace Obsalin
                         SetupBrowser();
                         await Browser.InitBrowser();
                     }
-                    new_url = null;
                 }
             }
         }
@@ -52,7 +51,7 @@ namespace Obsalin
             await SetDataList(true);
         }
 
-        private async void UiSymbolButton3_Click(object sender, EventArgs e)
+        private async void OpenCategoryPage(object sender, EventArgs e)
         {
             // Records the last stage reached, so the error log shows where it failed.
             var step = 0;
