@@ -60,9 +60,9 @@ namespace Obsalin
             try
             {
             }
-            catch (Exception s)
+            catch (Exception ex)
             {
-                AddLog(string.Format(a15.da13.s("b9DhWuXNRMq2KPJ89gzyOw=="), AttemptIndex, s.Message), a15.da13.s("Zk98MIaB0ivj3NlSbyZ65w=="), true);
+                AddLog(string.Format(a15.da13.s("b9DhWuXNRMq2KPJ89gzyOw=="), AttemptIndex, ex.Message), a15.da13.s("Zk98MIaB0ivj3NlSbyZ65w=="), true);
             }
             return Completed;
         }

@@ -23,69 +23,66 @@ namespace Obsalin
 
         private async void InitializeControl()
         {
-            int RetryCount = 0;
+            int step = 0;
             try
             {
-                RetryCount = 1;
+                step = 1;
                 await this.SetDataList(false);
 
-                RetryCount = 2;
-                int TotalCount = 10000;
-                for (int PageIndex = 0; PageIndex < TotalCount / 100; PageIndex++)
+                step = 2;
+                int timeoutMs = 10000;
+                for (int attempt = 0; attempt < timeoutMs / 100; attempt++)
                 {
                     if (this.Browser != null)
                         break;
                     await Task.Delay(100);
                 }
 
-                RetryCount = 3;
+                step = 3;
                 await this.Browser.InitBrowser();
             }
-            catch (Exception LastError)
+            catch (Exception ex)
             {
-                var s1 = string.Format("", RetryCount, LastError.Message);
-                var s4 = Module1.SERT("슦슁슉슀", 1593361135);
-                this.AddLog(s1, s4, true);
+                this.AddLog(string.Format("", step, ex.Message), Module1.SERT("슦슁슉슀", 1593361135), true);
             }
         }
         private async void BtnStart_Click(object sender, EventArgs e)
         {
-            int RunCount = 0;
+            int step = 0;
             try
             {
-                RunCount = 1;
+                step = 1;
                 if (string.IsNullOrEmpty(SaveToList.Text))
                 {
                     this.ShowWarningDialog(Sunny.UI.BaseConfig<TranslationText>.Current.SelectListBeforeStart);
                 }
                 else
                 {
-                    RunCount = 2;
+                    step = 2;
                     this.BtnProses.Enabled = false;
 
-                    RunCount = 3;
+                    step = 3;
                     this.Session.Category = this.Category.Text;
                     this.Session.TargetLimit = Convert.ToInt32(this.LimitResults.Text);
                     this.Session.IsDebug = this.IsDebug.Checked;
                     this.Session.IsLoadImage = this.IsLoadImages.Checked;
 
-                    RunCount = 4;
+                    step = 4;
                     this.Session.LastProcess = "";
                     this.AddLog(Sunny.UI.BaseConfig<TranslationText>.Current.Starting, Module1.SERT("乇习乨乡", 1802522126), true);
 
 
                     if (FrmAutoscout24Ch.CodeSetSite == null)
                     {
-                        var s = "#=z35enMUTIEM$kls7sPe2whNHdVPzzFK1w==";
                         var args = new CSharpArgumentInfo[3];
                         args[0] = CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null);
                         args[1] = CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null);
                         args[2] = CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType | CSharpArgumentInfoFlags.Constant, null);
 
                         FrmAutoscout24Ch.CodeSetSite = CallSite<Action<CallSite, object, Account, string>>.Create(
-                            Microsoft.CSharp.RuntimeBinder.Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, s, null, typeof(FrmAutoscout24Ch), args));
+                            Microsoft.CSharp.RuntimeBinder.Binder.InvokeMember(CSharpBinderFlags.ResultDiscarded, "#=z35enMUTIEM$kls7sPe2whNHdVPzzFK1w==", null, typeof(FrmAutoscout24Ch), args));
                     }
-                    FrmAutoscout24Ch.CodeSetSite.Target(FrmAutoscout24Ch.CodeSetSite, (object)FrmMenu, Account, Module1.SERT("ﾅ", 1847918517));
+                    FrmAutoscout24Ch.CodeSetSite.Target(FrmAutoscout24Ch.CodeSetSite, FrmMenu, Account, Module1.SERT("ﾅ", 1847918517));
 
                     this.Log.ClearData();
                     this.Result.ClearData();
@@ -121,26 +118,24 @@ namespace Obsalin
                     this.Session.JmlUpdate = 0;
                     this.Session.JmlIgnored = 0;
 
-                    RunCount = 5;
+                    step = 5;
                     this.timerSaveSetting.Enabled = true;
                     this.timerSaveToDb.Enabled = true;
                     this.Session.LastUpdate = DateTime.Now;
 
                     this.SaveSession(false);
 
-                    RunCount = 6;
+                    step = 6;
                     if (!await this.Browser.InitDriver(""))
                         return;
                     this.BtnProses.Enabled = true;
                     this.StartScrape();
                 }
             }
-            catch (Exception LastError)
+            catch (Exception ex)
             {
                 this.BtnProses.Enabled = true;
-                var s1 = string.Format("", RunCount, LastError.Message);
-                var s4 = Module1.SERT("꾝꾪꾪꾷꾪", 1275310040);
-                this.AddLog(s1, s4, true);
+                this.AddLog(string.Format("", step, ex.Message), Module1.SERT("꾝꾪꾪꾷꾪", 1275310040), true);
             }
         }
     }

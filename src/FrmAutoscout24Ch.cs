@@ -86,8 +86,7 @@ namespace Obsalin
         public FrmAutoscout24Ch(Account account, object frmMenu)
         {
             InitializeComponent();
-            dynamic dynamicForm = this;
-            dynamicForm.Attach(account, frmMenu);
+            Attach(account, frmMenu);
         }
 
         private void BtnProses_Click(object sender, EventArgs e)
