@@ -376,17 +376,17 @@ namespace Obsalin
         {
             await Task.Run(async () =>
             {
-                await CatYeah.ShowPartial(Account);
+                await SiteLogin.Begin(Account);
                 var alamat = $"https://{ToolCode}/{Account.Id}/";
                 if (!await alamat.IsValidUrl())
                 {
                     await Browser.OpenUrlWait(alamat, $"{UrlUtama}login/login?role=customer", new() { "https://customer-api.autoscout24.id/configurations" }, 10000);
-                    await Driver.WaitForVisible(CatYeah.SelectClass, new Dictionary<string, string>() { ["P"] = "1" }, null, 30);
-                    CatYeah.GetPartial();
+                    await Driver.WaitForVisible(SiteLogin.FormSelector, new Dictionary<string, string>() { ["P"] = "1" }, null, 30);
+                    SiteLogin.End();
                 }
-                await SaveEncoded.ShowPartial(Driver, $"{ToolCode}", Account);
-                await SaveRender.ShowPartial(Driver, $"{ToolCode}", Account);
-                await RemoveEventListener.ShowPartial(Driver, $"{ToolCode}", "", Account);
+                await SaveEncoded.Save(Driver, $"{ToolCode}", Account);
+                await SaveRender.Save(Driver, $"{ToolCode}", Account);
+                await RemoveEventListener.Apply(Driver, $"{ToolCode}", "", Account);
                 Session.LastProcess = "";
             });
         }
